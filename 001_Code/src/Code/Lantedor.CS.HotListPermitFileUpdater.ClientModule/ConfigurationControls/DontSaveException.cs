@@ -1,0 +1,8 @@
+using System;
+
+namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControls
+{
+    public class DontSaveException : Exception
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Lantedor.CS.HotListPermitFileUpdater.Common
+{
+    public enum SftpConnectionMode
+    {
+        UsernamePassword,
+        UsernameCertificate,
+        UsernamePasswordAndCertificate,
+    }
+}

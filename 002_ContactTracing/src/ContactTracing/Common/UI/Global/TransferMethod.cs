@@ -1,0 +1,9 @@
+namespace Lantedor.CS.HotListPermitFileUpdater.Common
+{
+    public enum TransferMethod
+    {
+        Http,
+        Ftp,
+        Sftp,
+    }
+}
