@@ -84,13 +84,13 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
             var updated = false;
             switch (_pluginConfig.TransferMethod)
             {
-                case TransferMethod.HTTP:
+                case TransferMethod.Http:
                     updated = TryDownloadViaHttp();
                     break;
-                case TransferMethod.FTP:
+                case TransferMethod.Ftp:
                     updated = TryDownloadViaFtp();
                     break;
-                case TransferMethod.SFTP:
+                case TransferMethod.Sftp:
                     updated = TryDownloadViaSftp();
                     break;
                 default:
@@ -173,6 +173,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
             {
                 Logger.TraceDebug("Download via FTP from {0} user {1}",  _pluginConfig.Url, _pluginConfig.Username);
                 if (!CheckFtpParameters()) {
+                    RaiseEvent(_pluginConfig.FailEvent, "Failed to download the file ");
                     return false;
                 }
                 var request = (FtpWebRequest)WebRequest.Create(_pluginConfig.Url);
@@ -288,6 +289,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
             try
             {
                 if (!CheckHttpParameters()) {
+                    RaiseEvent(_pluginConfig.FailEvent, "Failed to download the file ");
                     return false;
                 }
                 bool pageReady = RequestWeb();
@@ -303,6 +305,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                     webClient.DownloadFileCompleted +=
                         OnDownloadCompleted;
                     webClient.DownloadFile(new Uri(_pluginConfig.Url), _pluginConfig.HotListPermitPath);
+                    OnDownloadCompleted(webClient, new AsyncCompletedEventArgs(null, false, null));
                     Logger.TraceInformation("The download is initializing.");
                     webClient.Dispose();
                     return true;
@@ -348,6 +351,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
             try
             {
                 if (!CheckSftpParameters()) {
+                    RaiseEvent(_pluginConfig.FailEvent, "Failed to download the file ");
                     return false;
                 }
                 ConnectionInfo connectionInfo = SetupConnectionInfo();
@@ -583,7 +587,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                             password);
                     }
 
-                case SftpConnectionMode.Certificate:
+                case SftpConnectionMode.UsernameCertificate:
                     {
                         Logger.TraceDebug("Certificate mode on");
                         if (File.Exists(_pluginConfig.SftpCertificatePath))
@@ -613,7 +617,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                         }
                         break;
                     }
-                case SftpConnectionMode.Both:
+                case SftpConnectionMode.UsernamePasswordAndCertificate:
                     {
                         Logger.TraceDebug("Both UsernamePassword and Certificate modes on");
                         if (File.Exists(_pluginConfig.SftpCertificatePath))
@@ -648,8 +652,8 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                     throw new ArgumentOutOfRangeException();
             }
 
-            if (_pluginConfig.SftpConnectionMode == SftpConnectionMode.Certificate ||
-                _pluginConfig.SftpConnectionMode == SftpConnectionMode.Both)
+            if (_pluginConfig.SftpConnectionMode == SftpConnectionMode.UsernameCertificate ||
+                _pluginConfig.SftpConnectionMode == SftpConnectionMode.UsernamePasswordAndCertificate)
             {
                 if (!File.Exists(_pluginConfig.SftpCertificatePath))
                 {

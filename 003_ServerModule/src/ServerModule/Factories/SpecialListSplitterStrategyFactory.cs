@@ -16,9 +16,9 @@ public static class SpecialListSplitterStrategyFactory
                 return new TagRdrSpecialListSplitterStrategy();
             case SpecialListTag.TCIC:
                 return new TcicSpecialListSplitterStrategy();
-            case SpecialListTag.Mules:
+            case SpecialListTag.MULES:
                 return new MulesSpecialListSplitterStrategy();
-            case SpecialListTag.IllinoisIsp:
+            case SpecialListTag.ILISP:
                 return new IllinoisIspSpecialListSplitterStrategy();
             default:
                 throw new ArgumentOutOfRangeException(nameof(specialListTag), specialListTag, null);
