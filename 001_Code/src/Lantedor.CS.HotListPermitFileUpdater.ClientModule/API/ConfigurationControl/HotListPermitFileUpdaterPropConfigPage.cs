@@ -19,6 +19,7 @@ using Lantedor.Sdk.Entities.CustomEvents;
 using Lantedor.Sdk.Enums;
 using Lantedor.Sdk.Queries;
 using Lantedor.Sdk.Workspace.Pages;
+using CommonAPI = Lantedor.CS.HotListPermitFileUpdater.Common.CommonAPI;
 
 namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControls
 {
@@ -638,7 +639,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             KeepBackup = false;
 
             // New SFTP settings
-            SftpConnectionMode = SftpConnectionMode.Password;
+            SftpConnectionMode = SftpConnectionMode.UsernamePassword;
             SftpHost = string.Empty;
             SftpPath = string.Empty;
             SftpUsername = string.Empty;

@@ -1,0 +1,8 @@
+using System;
+
+namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.Exceptions
+{
+    public class WrongExtensionException : Exception
+    {
+    }
+}
