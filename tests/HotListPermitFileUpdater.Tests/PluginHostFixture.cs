@@ -22,7 +22,7 @@ namespace HotListPermitFileUpdater.Tests
             config.ScheduleEvent = ScheduleEvent;
             config.SuccessEvent = SuccessEvent;
             config.FailEvent = FailEvent;
-            config.HotListPermitPath = config.HotListPermitPath ?? Path.Combine(Folder, "list.txt");
+            config.HotListPermitPath = Path.Combine(Folder, "list.txt");
             Role = new Role { Type = RoleType.PluginStorage, SubType = HotListPermitFileUpdaterPluginDescriptor.PluginIdentifier };
             Role.EntityMappings.Add(new EntityMapping { XmlInfo = config.Serialize(), LocalEntityId = Role.Guid, RoleId = Role.Guid });
             Engine.AddEntity(Role);
