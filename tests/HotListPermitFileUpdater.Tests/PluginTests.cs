@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Lantedor.CS.HotListPermitFileUpdater.Common;
 using Lantedor.CS.HotListPermitFileUpdater.Common.Enums;
 using Lantedor.CS.HotListPermitFileUpdater.Common.Globals;
@@ -51,6 +55,7 @@ namespace HotListPermitFileUpdater.Tests
         {
             () => Http(ServeList(Content).Replace(".txt", ".exe")),
             () => Http("missing-list.txt"),
+            () => { var name = ServeList(""); using (var file = File.OpenWrite(Path.Combine(Env("HLP_FILES_DIR"), name))) file.SetLength(419430401); return Http(name); }, // over the size cap
             () => new Config { TransferMethod = TransferMethod.Http, Url = "gopher://127.0.0.1/list.txt" },
             () => Ftp(ServeList(Content).Replace(".txt", ".doc"), Env("HLP_FTP_PASSWORD")),
             () => new Config { TransferMethod = TransferMethod.Ftp, Url = "http://127.0.0.1/list.txt" },
@@ -69,6 +74,39 @@ namespace HotListPermitFileUpdater.Tests
             host.RaiseSchedule();
             Assert.Equal(new[] { FailEvent }, host.RaisedEvents);
             Assert.True(host.HasWarning);
+        }
+
+        [Fact]
+        public void HttpTransferResetPartwayKeepsTheFormerList()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var server = Task.Run(() =>
+            {
+                for (var request = 0; request < 2; request++) // the HEAD check, then the download
+                {
+                    using var client = listener.AcceptTcpClient();
+                    var reader = new StreamReader(client.GetStream());
+                    var download = reader.ReadLine().StartsWith("GET");
+                    while (reader.ReadLine() != "") { }
+                    var answer = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\nConnection: close\r\n\r\n" + (download ? string.Concat(Enumerable.Repeat(Content, 1000)) : ""));
+                    client.GetStream().Write(answer, 0, answer.Length);
+                    if (download) { client.LingerState = new LingerOption(true, 0); client.Client.Close(); } // a reset before the whole length came
+                }
+            });
+            try
+            {
+                using var host = new HostedPlugin(new Config { TransferMethod = TransferMethod.Http, Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/list.txt" });
+                File.WriteAllText(Path.Combine(host.Folder, "list.txt"), "former list");
+                host.RaiseSchedule();
+                Assert.Equal(new[] { FailEvent }, host.RaisedEvents);
+                Assert.Equal("former list", File.ReadAllText(Path.Combine(host.Folder, "list.txt")));
+                Assert.True(server.Wait(5000));
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]
@@ -121,7 +159,7 @@ namespace HotListPermitFileUpdater.Tests
             Assert.Equal("W,XYZ789,OK\n", Read("NCIC_WantedPersons.txt"));
             Assert.Equal("LP,PLT1,NM\n", Read("NCIC_StolenPlates.txt"));
             Assert.Equal("", Read("NCIC_MissingPersons.txt"));
-            Assert.Equal(5, Directory.GetFiles(host.Folder).Length); // the list and its four category files: none for HDR or X
+            Assert.Equal(6, Directory.GetFiles(host.Folder).Length); // the list, its .tmp download and its four category files: none for HDR or X
         }
     }
 

@@ -304,7 +304,8 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                     };
                     webClient.DownloadFileCompleted +=
                         OnDownloadCompleted;
-                    webClient.DownloadFile(new Uri(_pluginConfig.Url), _pluginConfig.HotListPermitPath);
+                    webClient.DownloadFile(new Uri(_pluginConfig.Url), _pluginConfig.HotListPermitPath + ".tmp");
+                    File.Copy(_pluginConfig.HotListPermitPath + ".tmp", _pluginConfig.HotListPermitPath, true);
                     OnDownloadCompleted(webClient, new AsyncCompletedEventArgs(null, false, null));
                     Logger.TraceInformation("The download is initializing.");
                     webClient.Dispose();
@@ -509,8 +510,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
 
 		private bool RequestWeb()
 		{
-            var uriSplitter = PathSplitterHelper.SplitFilenameAndPath(_pluginConfig.Url);
-            var request = WebRequest.Create(uriSplitter.Item1);
+            var request = WebRequest.Create(_pluginConfig.Url);
             bool result;
             _roleEntity.RestrictedConfiguration.TryGetPrivateValue(SecretsGlobals.PasswordEncryptionPassphraseKey, out var passphrase);
             request.Credentials = passphrase != null
