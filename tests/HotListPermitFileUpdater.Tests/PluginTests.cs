@@ -96,11 +96,12 @@ namespace HotListPermitFileUpdater.Tests
             });
             try
             {
-                using var host = new HostedPlugin(new Config { TransferMethod = TransferMethod.Http, Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/list.txt" });
-                File.WriteAllText(Path.Combine(host.Folder, "list.txt"), "former list");
+                var config = new Config { TransferMethod = TransferMethod.Http, Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/list.txt" };
+                using var host = new HostedPlugin(config);
+                File.WriteAllText(config.HotListPermitPath, "former list");
                 host.RaiseSchedule();
                 Assert.Equal(new[] { FailEvent }, host.RaisedEvents);
-                Assert.Equal("former list", File.ReadAllText(Path.Combine(host.Folder, "list.txt")));
+                Assert.Equal("former list", File.ReadAllText(config.HotListPermitPath));
                 Assert.True(server.Wait(5000));
             }
             finally
