@@ -55,7 +55,7 @@ namespace HotListPermitFileUpdater.Tests
         {
             () => Http(ServeList(Content).Replace(".txt", ".exe")),
             () => Http("missing-list.txt"),
-            () => { var name = ServeList(""); using (var file = File.OpenWrite(Path.Combine(Env("HLP_FILES_DIR"), name))) file.SetLength(419430401); return Http(name); }, // over the size cap
+            () => { var name = ServeList(""); using (var file = File.OpenWrite(Path.Combine(Env("HLP_FILES_DIR"), name))) file.SetLength(FileGlobals.MaxFileSizeInBytes + 1); return Http(name); }, // over the size cap
             () => new Config { TransferMethod = TransferMethod.Http, Url = "gopher://127.0.0.1/list.txt" },
             () => Ftp(ServeList(Content).Replace(".txt", ".doc"), Env("HLP_FTP_PASSWORD")),
             () => new Config { TransferMethod = TransferMethod.Ftp, Url = "http://127.0.0.1/list.txt" },

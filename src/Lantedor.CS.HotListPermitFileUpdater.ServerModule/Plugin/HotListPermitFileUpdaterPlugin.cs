@@ -187,7 +187,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 using (var response = (FtpWebResponse) request.GetResponse())
                 {
                     // Safety check because we don't want the downloaded file to be larger than 400MB because we don't want to erase partially the file
-                    if (response.ContentLength > 400 * 1024 * 1024) throw new InvalidOperationException("The file size is too large");
+                    if (response.ContentLength > FileGlobals.MaxFileSizeInBytes) throw new InvalidOperationException("The file size is too large");
 
 					Logger.TraceDebug("Status Code : " + response.StatusCode);
 					Logger.TraceDebug("Status Description : " + response.StatusDescription);
@@ -208,11 +208,11 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
 						using (var outputStream = new FileStream(_pluginConfig.HotListPermitPath + ".tmp", FileMode.Create))
 						{
 							var buffer = new byte[2048];
-							var read = stream.Read(buffer, 0, 2048);
+							var read = stream.Read(buffer, 0, buffer.Length);
 							while (read > 0)
 							{
 								outputStream.Write(buffer, 0, read);
-								read = stream.Read(buffer, 0, 2048);
+								read = stream.Read(buffer, 0, buffer.Length);
 							}
 						}
 
@@ -267,10 +267,10 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 if (stream == null) return ;
                 var readBytes = false;
                 var buffer = new byte[2048];
-                var read = stream.Read(buffer, 0, 2048);
+                var read = stream.Read(buffer, 0, buffer.Length);
                 while (read > 0)
                 {
-                    read = stream.Read(buffer, 0, 2048);
+                    read = stream.Read(buffer, 0, buffer.Length);
                     readBytes = true;
                 }
 
@@ -365,7 +365,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 sftpClient.Connect();
                 //case when the hotlist is at 400Mo
                 var fileAttributes = sftpClient.GetAttributes(_pluginConfig.SftpPath);
-                if (fileAttributes.Size > 419430400)
+                if (fileAttributes.Size > FileGlobals.MaxFileSizeInBytes)
                 {
                     ModifyPluginState(new PluginStateEntry("Status", "The file size is too big."){IsWarning = true});
                     return false;
@@ -531,7 +531,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 Logger.TraceInformation("The url is not responding.");
             }
 
-            if (urlInfo.ContentLength > 419430400)
+            if (urlInfo.ContentLength > FileGlobals.MaxFileSizeInBytes)
             {
                 Logger.TraceInformation("The file size is too big");
                 urlInfo.Close();
