@@ -27,24 +27,24 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
     {
         public static readonly DependencyProperty FailEventListProperty = DependencyProperty.Register(nameof(FailEventListUI), typeof(ObservableCollection<CustomEventItem>), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null));
 
-        public static readonly DependencyProperty FailEventProperty = DependencyProperty.Register(nameof(FailEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
+        public static readonly DependencyProperty FailEventProperty = DependencyProperty.Register(nameof(FailEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
         public static readonly DependencyProperty HotlistPermitListProperty = DependencyProperty.Register(nameof(HotlistPermitListUI), typeof(ObservableCollection<HotlistPermitItem>), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null));
-        public static readonly DependencyProperty KeepBackupProperty = DependencyProperty.Register(nameof(KeepBackup), typeof(bool), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(false, OnSelectedHotlistItem));
+        public static readonly DependencyProperty KeepBackupProperty = DependencyProperty.Register(nameof(KeepBackup), typeof(bool), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(false, OnDependencyPropertyChanged));
         public static readonly Guid PluginIdentifier = new Guid("{DD99D308-EC75-43BA-A8BB-52BA01752D95}");
-        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(nameof(PasswordUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
+        public static readonly DependencyProperty PasswordProperty = DependencyProperty.Register(nameof(PasswordUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
         public static readonly DependencyProperty ScheduleEventListProperty = DependencyProperty.Register(nameof(ScheduleEventListUI), typeof(ObservableCollection<CustomEventItem>), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null));
-        public static readonly DependencyProperty ScheduleEventProperty = DependencyProperty.Register(nameof(ScheduleEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
-        public static readonly DependencyProperty SelectedFailEventItemProperty = DependencyProperty.Register(nameof(SelectedFailEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnSelectedHotlistItem));
-        public static readonly DependencyProperty SelectedHotlistPermitItemProperty = DependencyProperty.Register(nameof(SelectedHotlistPermitItem), typeof(HotlistPermitItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnSelectedHotlistItem));
+        public static readonly DependencyProperty ScheduleEventProperty = DependencyProperty.Register(nameof(ScheduleEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
+        public static readonly DependencyProperty SelectedFailEventItemProperty = DependencyProperty.Register(nameof(SelectedFailEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnDependencyPropertyChanged));
+        public static readonly DependencyProperty SelectedHotlistPermitItemProperty = DependencyProperty.Register(nameof(SelectedHotlistPermitItem), typeof(HotlistPermitItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnDependencyPropertyChanged));
 
-        public static readonly DependencyProperty SelectedScheduleEventItemProperty = DependencyProperty.Register(nameof(SelectedScheduleEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnSelectedHotlistItem));
+        public static readonly DependencyProperty SelectedScheduleEventItemProperty = DependencyProperty.Register(nameof(SelectedScheduleEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnDependencyPropertyChanged));
 
-        public static readonly DependencyProperty SelectedSuccessEventItemProperty = DependencyProperty.Register(nameof(SelectedSuccessEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnSelectedHotlistItem));
+        public static readonly DependencyProperty SelectedSuccessEventItemProperty = DependencyProperty.Register(nameof(SelectedSuccessEventItem), typeof(CustomEventItem), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null, OnDependencyPropertyChanged));
         public static readonly DependencyProperty SuccessEventListProperty = DependencyProperty.Register(nameof(SuccessEventListUI), typeof(ObservableCollection<CustomEventItem>), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(null));
-        public static readonly DependencyProperty SuccessEventProperty = DependencyProperty.Register(nameof(SuccessEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
-        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register(nameof(UrlUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
+        public static readonly DependencyProperty SuccessEventProperty = DependencyProperty.Register(nameof(SuccessEventUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
+        public static readonly DependencyProperty UrlProperty = DependencyProperty.Register(nameof(UrlUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
 
-        public static readonly DependencyProperty UsernameProperty = DependencyProperty.Register(nameof(UsernameUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnSelectedHotlistItem));
+        public static readonly DependencyProperty UsernameProperty = DependencyProperty.Register(nameof(UsernameUI), typeof(string), typeof(HotListPermitFileUpdaterPropConfigPage), new UIPropertyMetadata(string.Empty, OnDependencyPropertyChanged));
         public Config Config;
 
         private readonly Logger _logger;
@@ -346,7 +346,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             KeepBackup = myConfig.KeepBackup;
             UsernameUI = myConfig.Username;
 
-            // Load new SFTP settings
+            // SFTP settings
             TransferMethod = myConfig.TransferMethod;
             SftpConnectionMode = myConfig.SftpConnectionMode;
             SftpHost = myConfig.SftpHost;
@@ -424,7 +424,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
                 Config.Url = UrlUI;
                 Config.KeepBackup = KeepBackup;
 
-                // New SFTP settings
+                // SFTP settings
                 Config.TransferMethod = TransferMethod;
                 Config.SftpConnectionMode = SftpConnectionMode;
                 Config.SftpHost = SftpHost;
@@ -475,33 +475,33 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
 
         private void ValidateConfigPaths()
         {
-            // For legacy HTTP downloads, validate URL/extension
+            // For HTTP downloads, validate URL/extension
             if (TransferMethod == TransferMethod.Http && !string.IsNullOrEmpty(UrlUI))
             {
-                var (host, urlSchemaAndPath) = Common.Helpers.PathSplitterHelper.SplitFilenameAndPath(UrlUI);
+                var (host, fileName) = Common.Helpers.PathSplitterHelper.SplitFilenameAndPath(UrlUI);
 
                 if (!RegexValidators.isUrlRegex(host))
                 {
                     throw new WrongHostOrUrlException();
                 }
 
-                if (!RegexValidators.IsTxtOrCsvRegex(urlSchemaAndPath))
+                if (!RegexValidators.IsTxtOrCsvRegex(fileName))
                 {
                     throw new WrongExtensionException();
                 }
             }
 
-            // For legacy FTP downloads
+            // For FTP downloads
             if (TransferMethod == TransferMethod.Ftp && !string.IsNullOrEmpty(UrlUI))
             {
-                var (host, urlSchemaAndPath) = Common.Helpers.PathSplitterHelper.SplitFilenameAndPath(UrlUI);
+                var (host, fileName) = Common.Helpers.PathSplitterHelper.SplitFilenameAndPath(UrlUI);
 
                 if (!RegexValidators.isFtpRegex(host))
                 {
                     throw new WrongHostOrUrlException();
                 }
 
-                if (!RegexValidators.IsTxtOrCsvRegex(urlSchemaAndPath))
+                if (!RegexValidators.IsTxtOrCsvRegex(fileName))
                 {
                     throw new WrongExtensionException();
                 }
@@ -620,7 +620,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             return firstEvent.Eventid == secondEvent.Eventid;
         }
 
-        private static void OnSelectedHotlistItem(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnDependencyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (d is HotListPermitFileUpdaterPropConfigPage page)
             {
@@ -638,7 +638,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             PasswordUI = string.Empty;
             KeepBackup = false;
 
-            // New SFTP settings
+            // SFTP settings
             SftpConnectionMode = SftpConnectionMode.UsernamePassword;
             SftpHost = string.Empty;
             SftpPath = string.Empty;
@@ -677,12 +677,11 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
 
                         if (myHotlistRule != null)
                         {
-                            var myType = myHotlistRule.GetType();
-                            var myProperties = myType.GetProperty("ContentFilePath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                            var contentFilePathProperty = myHotlistRule.GetType().GetProperty("ContentFilePath", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
 
-                            if (myProperties != null)
+                            if (contentFilePathProperty != null)
                             {
-                                path = myProperties.GetValue(myHotlistRule, null).ToString();
+                                path = contentFilePathProperty.GetValue(myHotlistRule, null).ToString();
                             }
                         }
                     }
