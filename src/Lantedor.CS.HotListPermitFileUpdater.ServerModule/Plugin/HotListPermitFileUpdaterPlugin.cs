@@ -242,15 +242,13 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
 
         private bool CheckFtpParameters()
         {
-            var uriSplitter = PathSplitterHelper.SplitFilenameAndPath(_pluginConfig.Url);
-            var ipAddress = uriSplitter.Item1;
-            var ftpAddress = uriSplitter.Item2;
-            if (!RegexValidators.isFtpRegex(ipAddress))
+            var (host, fileName) = PathSplitterHelper.SplitFilenameAndPath(_pluginConfig.Url);
+            if (!RegexValidators.isFtpRegex(host))
             {
                 ModifyPluginState(new PluginStateEntry("Status", "The FTP hostname is invalid.") { IsWarning = true });
                 return false;
             }
-            if (!RegexValidators.IsTxtOrCsvRegex(ftpAddress))
+            if (!RegexValidators.IsTxtOrCsvRegex(fileName))
             {
                 ModifyPluginState(new PluginStateEntry("Status", "The file extension must be either .txt or .csv") { IsWarning = true });
                 return false;
@@ -292,8 +290,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                     RaiseEvent(_pluginConfig.FailEvent, "Failed to download the file ");
                     return false;
                 }
-                bool pageReady = RequestWeb();
-                if (pageReady)
+                if (RequestWeb())
                 {
                     _roleEntity.RestrictedConfiguration.TryGetPrivateValue(SecretsGlobals.PasswordEncryptionPassphraseKey, out var passphrase);
                     var webClient = new WebClient
@@ -331,15 +328,13 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
 
         private bool CheckHttpParameters()
         {
-            var uriSplitter = PathSplitterHelper.SplitFilenameAndPath(_pluginConfig.Url);
-            var url = uriSplitter.Item1;
-            string file = uriSplitter.Item2;
-            if (!RegexValidators.isUrlRegex(url))
+            var (host, fileName) = PathSplitterHelper.SplitFilenameAndPath(_pluginConfig.Url);
+            if (!RegexValidators.isUrlRegex(host))
             {
                 ModifyPluginState(new PluginStateEntry("Status", "The HTTP hostname is invalid.") { IsWarning = true });
                 return false;
             }
-            if (!RegexValidators.IsTxtOrCsvRegex(file))
+            if (!RegexValidators.IsTxtOrCsvRegex(fileName))
             {
                 ModifyPluginState(new PluginStateEntry("Status", "The file extension must be either .txt or .csv"){IsWarning = true});
                 return false;
@@ -518,9 +513,9 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 : new NetworkCredential(_pluginConfig.Username, _pluginConfig.Password);
             request.Method = "HEAD";
 
-			HttpWebResponse urlInfo = (HttpWebResponse)request.GetResponse();
+			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
 
-			if (urlInfo.StatusDescription == "OK")
+			if (response.StatusDescription == "OK")
 			{
 				result = true;
 				Logger.TraceInformation("The http url is responding.");
@@ -531,14 +526,14 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 Logger.TraceInformation("The url is not responding.");
             }
 
-            if (urlInfo.ContentLength > FileGlobals.MaxFileSizeInBytes)
+            if (response.ContentLength > FileGlobals.MaxFileSizeInBytes)
             {
                 Logger.TraceInformation("The file size is too big");
-                urlInfo.Close();
+                response.Close();
                 return false;
             }
 
-            urlInfo.Close();
+            response.Close();
             return result;
         }
 
