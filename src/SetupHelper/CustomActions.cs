@@ -75,7 +75,7 @@ namespace SetupHelper
                     upgradeCode = Functions.GetProperty(suiteExtension, "UpgradeCode");
                 }
 
-                Version oldestFoundVersion = new Version("0.0.0");
+                Version latestOlderVersion = new Version("0.0.0");
                 var relatedOlderInstallations = ProductInstallation.GetRelatedProducts(upgradeCode);
                 if (relatedOlderInstallations != null)
                 {
@@ -83,15 +83,15 @@ namespace SetupHelper
                     {
                         Functions.LogInfo(suiteExtension, $"GetPreviousInstallationVersion: DEBUG-> Older version: '{relatedOlderInstallation.ProductVersion}' found.");
 
-                        if (relatedOlderInstallation.ProductVersion > oldestFoundVersion)
+                        if (relatedOlderInstallation.ProductVersion > latestOlderVersion)
                         {
-                            oldestFoundVersion = relatedOlderInstallation.ProductVersion;
-                            Functions.LogInfo(suiteExtension, $"GetPreviousInstallationVersion: DEBUG->New latest older version '{oldestFoundVersion}' found.");
+                            latestOlderVersion = relatedOlderInstallation.ProductVersion;
+                            Functions.LogInfo(suiteExtension, $"GetPreviousInstallationVersion: DEBUG->New latest older version '{latestOlderVersion}' found.");
                         }
                     }
 
-                    Functions.SetProperty(suiteExtension, "OLD_PRODUCT_VERSION", oldestFoundVersion.ToString());
-                    Functions.LogInfo(suiteExtension, $"GetPreviousInstallationVersion: DEBUG-> OLD_PRODUCT_VERSION: '{oldestFoundVersion}'");
+                    Functions.SetProperty(suiteExtension, "OLD_PRODUCT_VERSION", latestOlderVersion.ToString());
+                    Functions.LogInfo(suiteExtension, $"GetPreviousInstallationVersion: DEBUG-> OLD_PRODUCT_VERSION: '{latestOlderVersion}'");
                 }
                 else
                 {

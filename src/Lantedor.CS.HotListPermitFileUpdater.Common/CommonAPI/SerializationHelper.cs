@@ -19,9 +19,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.Common.CommonAPI
             memStr.Seek(0, SeekOrigin.Begin);
 
             var sr = new StreamReader(memStr);
-            var myStr = sr.ReadToEnd();
-
-            return myStr;
+            return sr.ReadToEnd();
         }
 
         public static T DeserializeFromDataContractXml<T>(string xml)
