@@ -647,7 +647,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             SftpCertificatePath = string.Empty;
             SftpCertificatePassphrase = string.Empty;
 
-            SelectedSpecialListTag = 0;
+            SelectedSpecialListTag = SpecialListTag.None;
 
             // Reset password box controls (UI only)
             if (View is HotListPermitFileUpdaterPropConfigPageView view)
