@@ -51,11 +51,18 @@ namespace HotListPermitFileUpdater.Tests
         [InlineData(SftpConnectionMode.UsernamePasswordAndCertificate)]
         public void SftpDownloadWritesTheListAndRaisesSuccess(SftpConnectionMode mode) => AssertDownloaded(Sftp(ServeList(Content), mode, Env("HLP_SFTP_PASSWORD"), Env("HLP_SFTP_KEY")));
 
+        private static string OversizeList()
+        {
+            var name = ServeList("");
+            using (var file = File.OpenWrite(Path.Combine(Env("HLP_FILES_DIR"), name))) file.SetLength(FileGlobals.MaxFileSizeInBytes + 1);
+            return name;
+        }
+
         public static TheoryData<Func<Config>> FailingConfigurations => new TheoryData<Func<Config>>
         {
             () => Http(ServeList(Content).Replace(".txt", ".exe")),
             () => Http("missing-list.txt"),
-            () => { var name = ServeList(""); using (var file = File.OpenWrite(Path.Combine(Env("HLP_FILES_DIR"), name))) file.SetLength(FileGlobals.MaxFileSizeInBytes + 1); return Http(name); }, // over the size cap
+            () => Http(OversizeList()),
             () => new Config { TransferMethod = TransferMethod.Http, Url = "gopher://127.0.0.1/list.txt" },
             () => Ftp(ServeList(Content).Replace(".txt", ".doc"), Env("HLP_FTP_PASSWORD")),
             () => new Config { TransferMethod = TransferMethod.Ftp, Url = "http://127.0.0.1/list.txt" },
@@ -63,6 +70,7 @@ namespace HotListPermitFileUpdater.Tests
             () => Sftp(ServeList(Content), SftpConnectionMode.UsernamePassword, "wrong-password", null),
             () => Sftp(ServeList(Content), SftpConnectionMode.UsernameCertificate, null, "/nonexistent/id_key"),
             () => Sftp(ServeList(Content).Replace(".txt", ".bin"), SftpConnectionMode.UsernamePassword, Env("HLP_SFTP_PASSWORD"), null),
+            () => Sftp(OversizeList(), SftpConnectionMode.UsernamePassword, Env("HLP_SFTP_PASSWORD"), null),
             () => new Config { TransferMethod = TransferMethod.Sftp, SftpHost = "ftp://127.0.0.1", SftpPath = "list.txt" },
         };
 
@@ -161,6 +169,17 @@ namespace HotListPermitFileUpdater.Tests
             Assert.Equal("LP,PLT1,NM\n", Read("NCIC_StolenPlates.txt"));
             Assert.Equal("", Read("NCIC_MissingPersons.txt"));
             Assert.Equal(6, Directory.GetFiles(host.Folder).Length); // the list, its .tmp download and its four category files: none for HDR or X
+        }
+
+        [Fact]
+        public void SplitThatCannotOpenACategoryFileClosesTheOthers()
+        {
+            var config = Http(ServeList(Content));
+            config.SpecialListTag = SpecialListTag.NCIC;
+            using var host = new HostedPlugin(config);
+            Directory.CreateDirectory(Path.Combine(host.Folder, "NCIC_WantedPersons.txt")); // the third category file can't be opened
+            host.RaiseSchedule();
+            File.Open(Path.Combine(host.Folder, "NCIC_StolenVehicles.txt"), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
     }
 

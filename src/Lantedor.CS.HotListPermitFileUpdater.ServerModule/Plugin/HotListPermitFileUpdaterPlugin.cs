@@ -293,7 +293,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 if (RequestWeb())
                 {
                     _roleEntity.RestrictedConfiguration.TryGetPrivateValue(SecretsGlobals.PasswordEncryptionPassphraseKey, out var passphrase);
-                    var webClient = new WebClient
+                    using var webClient = new WebClient
                     {
                         Credentials = passphrase != null
                             ? new NetworkCredential(_pluginConfig.Username, passphrase)
@@ -305,7 +305,6 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                     File.Copy(_pluginConfig.HotListPermitPath + ".tmp", _pluginConfig.HotListPermitPath, true);
                     OnDownloadCompleted(webClient, new AsyncCompletedEventArgs(null, false, null));
                     Logger.TraceInformation("The download is initializing.");
-                    webClient.Dispose();
                     return true;
                 }
 
@@ -363,6 +362,7 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Plugin
                 if (fileAttributes.Size > FileGlobals.MaxFileSizeInBytes)
                 {
                     ModifyPluginState(new PluginStateEntry("Status", "The file size is too big."){IsWarning = true});
+                    RaiseEvent(_pluginConfig.FailEvent, "Failed to download the file because the file size is too big.");
                     return false;
                 }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Lantedor.CS.HotListPermitFileUpdater.Common.Enums;
@@ -22,11 +23,15 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ServerModule.Services
 
             var strategy = SpecialListSplitterStrategyFactory.Create(specialListTag);
             var folderPath = Path.GetDirectoryName(Path.GetFullPath(hotListPermitPath));
-            var writers = strategy.FileNamesPerFileAttributes.Values.Distinct()
-                .ToDictionary(fileName => fileName, fileName => new StreamWriter(Path.Combine(folderPath, fileName), false));
+            var writers = new Dictionary<string, StreamWriter>();
             var skippedLines = 0;
             try
             {
+                foreach (var fileName in strategy.FileNamesPerFileAttributes.Values.Distinct())
+                {
+                    writers.Add(fileName, new StreamWriter(Path.Combine(folderPath, fileName), false));
+                }
+
                 foreach (var line in File.ReadLines(hotListPermitPath))
                 {
                     var (fileAttribute, lineToWrite) = strategy.ProcessLine(line);
