@@ -468,8 +468,9 @@ namespace Lantedor.CS.HotListPermitFileUpdater.ClientModule.ConfigurationControl
             }
             catch (Exception e)
             {
-                MessageBox.Show("The Hotlist/Permit must be selected before saving.");
-                _logger.TraceError("The Hotlist/Permit must be selected before saving.");
+                var message = SelectedHotlistPermitItem == null ? "The Hotlist/Permit must be selected before saving." : "The configuration could not be saved. Error : " + e.Message;
+                MessageBox.Show(message);
+                _logger.TraceError(message);
             }
         }
 
